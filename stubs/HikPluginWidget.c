@@ -5,6 +5,7 @@
  * output or appended to the file that the environment variable HPW_LOG names.
  * Built by stubs/HikPluginWidget.targets into libHikPluginWidget.so.
  */
+#include <stdarg.h>
 #include <stdio.h>
 #include <stdlib.h>
 
@@ -40,19 +41,23 @@ typedef struct
 
 static int s_iNextHandle = 0;
 
-static FILE *OpenLog(void)
+static void WriteLog(const char *szFormat, ...)
 {
     const char *szPath = getenv("HPW_LOG");
-    return (szPath != NULL && szPath[0] != '\0') ? fopen(szPath, "a") : stdout;
-}
-
-static void CloseLog(FILE *pLog)
-{
+    FILE *pLog = (szPath != NULL && szPath[0] != '\0') ? fopen(szPath, "a") : stdout;
+    va_list args;
+    if (pLog == NULL)
+    {
+        return;
+    }
+    va_start(args, szFormat);
+    vfprintf(pLog, szFormat, args);
+    va_end(args);
     if (pLog == stdout)
     {
         fflush(pLog);
     }
-    else if (pLog != NULL)
+    else
     {
         fclose(pLog);
     }
@@ -61,42 +66,27 @@ static void CloseLog(FILE *pLog)
 int HPW_CreatePluginWidget(HPWInputParam *pParam)
 {
     int iHandle = (pParam->szAddress[0] == '\0') ? -1 : s_iNextHandle++;
-    FILE *pLog = OpenLog();
-    if (pLog != NULL)
-    {
-        fprintf(pLog, "HPW_CreatePluginWidget iPluginType=%d iUIType=%d iDeviceSource=%d szAddress=\"%s\" iPort=%d"
-                " szUserName=\"%s\" szPassword=\"%s\" szARCID=\"%s\" szDevSerial=\"%s\" szAccountID=\"%s\""
-                " szChannels=\"%s\" iZoneNo=%d iDeviceNo=%d szStreamKey=\"%s\" szAlarmTime=\"%s\" szAlarmINFO=\"%s\""
-                " bAutoPlayback=%d bDisplayChannelPane=%d bSyncPCTime=%d bAutoTalk=%d bHTTPS=%d bHidePlatfConfig=%d"
-                " bUTCTime=%d bAlarmOutput=%d iLanguage=%d return=%d\n",
-                pParam->iPluginType, pParam->iUIType, pParam->iDeviceSource, pParam->szAddress, pParam->iPort,
-                pParam->szUserName, pParam->szPassword, pParam->szARCID, pParam->szDevSerial, pParam->szAccountID,
-                pParam->szChannels, pParam->iZoneNo, pParam->iDeviceNo, pParam->szStreamKey, pParam->szAlarmTime,
-                pParam->szAlarmINFO, pParam->bAutoPlayback, pParam->bDisplayChannelPane, pParam->bSyncPCTime,
-                pParam->bAutoTalk, pParam->bHTTPS, pParam->bHidePlatfConfig, pParam->bUTCTime, pParam->bAlarmOutput,
-                pParam->iLanguage, iHandle);
-        CloseLog(pLog);
-    }
+    WriteLog("HPW_CreatePluginWidget iPluginType=%d iUIType=%d iDeviceSource=%d szAddress=\"%s\" iPort=%d"
+             " szUserName=\"%s\" szPassword=\"%s\" szARCID=\"%s\" szDevSerial=\"%s\" szAccountID=\"%s\""
+             " szChannels=\"%s\" iZoneNo=%d iDeviceNo=%d szStreamKey=\"%s\" szAlarmTime=\"%s\" szAlarmINFO=\"%s\""
+             " bAutoPlayback=%d bDisplayChannelPane=%d bSyncPCTime=%d bAutoTalk=%d bHTTPS=%d bHidePlatfConfig=%d"
+             " bUTCTime=%d bAlarmOutput=%d iLanguage=%d return=%d\n",
+             pParam->iPluginType, pParam->iUIType, pParam->iDeviceSource, pParam->szAddress, pParam->iPort,
+             pParam->szUserName, pParam->szPassword, pParam->szARCID, pParam->szDevSerial, pParam->szAccountID,
+             pParam->szChannels, pParam->iZoneNo, pParam->iDeviceNo, pParam->szStreamKey, pParam->szAlarmTime,
+             pParam->szAlarmINFO, pParam->bAutoPlayback, pParam->bDisplayChannelPane, pParam->bSyncPCTime,
+             pParam->bAutoTalk, pParam->bHTTPS, pParam->bHidePlatfConfig, pParam->bUTCTime, pParam->bAlarmOutput,
+             pParam->iLanguage, iHandle);
     return iHandle;
 }
 
 int HPW_ShowPluginWidget(void *hWnd, int iHandle)
 {
-    FILE *pLog = OpenLog();
-    if (pLog != NULL)
-    {
-        fprintf(pLog, "HPW_ShowPluginWidget hWnd=%p iHandle=%d\n", hWnd, iHandle);
-        CloseLog(pLog);
-    }
+    WriteLog("HPW_ShowPluginWidget hWnd=%p iHandle=%d\n", hWnd, iHandle);
     return 0;
 }
 
 void HPW_DestroyPluginWidget(int iHandle)
 {
-    FILE *pLog = OpenLog();
-    if (pLog != NULL)
-    {
-        fprintf(pLog, "HPW_DestroyPluginWidget iHandle=%d\n", iHandle);
-        CloseLog(pLog);
-    }
+    WriteLog("HPW_DestroyPluginWidget iHandle=%d\n", iHandle);
 }
