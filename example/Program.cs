@@ -14,13 +14,15 @@ namespace LorveVel.Example
             HPVUI control = new HPVUI();
             form.Controls.Add(control);
 
-            // The browser asks the control whether it is safe to script before the page may call it.
+            // The browser asks the control to be safe to script through IDispatch before the page may call it.
             IObjectSafety safety = control;
+            Guid iidDispatch = new Guid("00020400-0000-0000-C000-000000000046");
             int iSupported;
             int iEnabled;
-            safety.GetInterfaceSafetyOptions(0, out iSupported, out iEnabled);
+            safety.GetInterfaceSafetyOptions(ref iidDispatch, out iSupported, out iEnabled);
+            safety.SetInterfaceSafetyOptions(ref iidDispatch, iSupported, iSupported);
+            safety.GetInterfaceSafetyOptions(ref iidDispatch, out iSupported, out iEnabled);
             Console.WriteLine("IObjectSafety supported options: " + iSupported + ", enabled options: " + iEnabled);
-            safety.SetInterfaceSafetyOptions(0, iSupported, iEnabled);
 
             bool bResult = control.HVP_StartWork(args[0], args[1], args[2]);
             Console.WriteLine("HVP_StartWork returned " + bResult + "; control size " + control.Width + "x" + control.Height);

@@ -110,8 +110,9 @@ namespace LorveVel
 
         private int m_iHandle = -1;
 
-        private bool _fSafeForScripting = true;
-        private bool _fSafeForInitializing = true;
+        // Set by the host through SetInterfaceSafetyOptions; nothing is claimed before it asks.
+        private bool _fSafeForScripting = false;
+        private bool _fSafeForInitializing = false;
 
         private System.ComponentModel.IContainer components = null;
 
@@ -268,7 +269,7 @@ namespace LorveVel
                 }
                 else
                 {
-                    string strAddr = strAddress.Substring(9);
+                    string strAddr = (strAddress.Length < 9) ? strAddress : strAddress.Substring(9);
                     if (strAddr.Contains("/"))
                     {
                         HPWInput.iDeviceSource = DEVICE_SOURCE.SOURCE_HPP;
@@ -468,6 +469,10 @@ namespace LorveVel
                     HPWInput.szAddress = strTemp.Substring(0, index);
                     HPWInput.iPort = Convert.ToInt32(strPort);
                 }
+                else
+                {
+                    HPWInput.szAddress = strTemp;
+                }
             }
             
             int index1 = strOptions.IndexOf("account=");
@@ -507,6 +512,11 @@ namespace LorveVel
 
             HPWInput.iLanguage = LANGUAGE_TYPE.LANGUAGE_EN;
 
+            if (m_iHandle != -1)
+            {
+                HPW_DestroyPluginWidget(m_iHandle);
+            }
+
             m_iHandle = HPW_CreatePluginWidget(ref HPWInput);
             if (m_iHandle != -1)
             {
@@ -521,15 +531,47 @@ namespace LorveVel
         }
 
         #region IObjectSafety Members
-        public void GetInterfaceSafetyOptions(int riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
+        // Scripting goes through IDispatch or IDispatchEx, initializing through the IPersist interfaces.
+        private static int GetSafetyOption(Guid riid)
         {
-            // We support both of these options.
-            pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
-            pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            if (riid == new Guid(_IID_IDispatch) || riid == new Guid(_IID_IDispatchEx))
+            {
+                return INTERFACESAFE_FOR_UNTRUSTED_CALLER;
+            }
+            if (riid == new Guid(_IID_IPersistStorage) || riid == new Guid(_IID_IPersistStream) || riid == new Guid(_IID_IPersistPropertyBag))
+            {
+                return INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            }
+            throw new COMException("No safety options for this interface", E_NOINTERFACE);
         }
 
-        public void SetInterfaceSafetyOptions(int riid, int pdwSupportedOptions, int pdwEnabledOptions)
+        public void GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
+            // Each interface supports its one option, enabled only once the host has set it.
+            pdwSupportedOptions = GetSafetyOption(riid);
+            bool bEnabled = (pdwSupportedOptions == INTERFACESAFE_FOR_UNTRUSTED_CALLER) ? _fSafeForScripting : _fSafeForInitializing;
+            pdwEnabledOptions = bEnabled ? pdwSupportedOptions : 0;
+        }
+
+        public void SetInterfaceSafetyOptions(ref Guid riid, int pdwSupportedOptions, int pdwEnabledOptions)
+        {
+            int iOption = GetSafetyOption(riid);
+            if ((pdwSupportedOptions & ~iOption) != 0)
+            {
+                throw new COMException("Safety option not supported for this interface", E_FAIL);
+            }
+            if (pdwSupportedOptions != 0)
+            {
+                bool bEnabled = (pdwEnabledOptions & iOption) != 0;
+                if (iOption == INTERFACESAFE_FOR_UNTRUSTED_CALLER)
+                {
+                    _fSafeForScripting = bEnabled;
+                }
+                else
+                {
+                    _fSafeForInitializing = bEnabled;
+                }
+            }
         }
         #endregion
     }

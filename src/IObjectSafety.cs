@@ -12,14 +12,14 @@ namespace LorveVel
     {
         // Retrieves the safety options supported by an object and the options currently set on the object.
         void GetInterfaceSafetyOptions(
-                                        [In] int riid,
+                                        [In] ref Guid riid,
                                         out int pdwSupportedOptions,
                                         out int pdwEnabledOptions
                                         );
 
         // Enables the caller to set safety options on an object.
         void SetInterfaceSafetyOptions(
-                                        [In] int riid,
+                                        [In] ref Guid riid,
                                         [In] int pdwSupportedOptions,
                                         [In] int pdwEnabledOptions
                                         );

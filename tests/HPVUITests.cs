@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
@@ -169,16 +170,29 @@ namespace LorveVel.Tests
         }
 
         [Fact]
-        public void ControlIsSafeForScriptingAndInitializing()
+        public void ControlIsSafeOnlyForWhatTheHostSetsOnItsInterfaces()
         {
+            Guid iidDispatch = new Guid("00020400-0000-0000-C000-000000000046");
+            Guid iidPersistPropertyBag = new Guid("37D84F60-42CB-11CE-8135-00AA004BB851");
+            Guid iidUnknown = new Guid("00000000-0000-0000-C000-000000000046");
             using (HPVUI control = new HPVUI())
             {
+                IObjectSafety safety = control;
                 int iSupported;
                 int iEnabled;
-                ((IObjectSafety)control).GetInterfaceSafetyOptions(0, out iSupported, out iEnabled);
-                int iBoth = IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_CALLER | IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_DATA;
-                Assert.Equal(iBoth, iSupported);
-                Assert.Equal(iBoth, iEnabled);
+                safety.GetInterfaceSafetyOptions(ref iidDispatch, out iSupported, out iEnabled);
+                Assert.Equal(IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_CALLER, iSupported);
+                Assert.Equal(0, iEnabled);
+
+                safety.SetInterfaceSafetyOptions(ref iidDispatch, iSupported, iSupported);
+                safety.GetInterfaceSafetyOptions(ref iidDispatch, out iSupported, out iEnabled);
+                Assert.Equal(IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_CALLER, iEnabled);
+                safety.GetInterfaceSafetyOptions(ref iidPersistPropertyBag, out iSupported, out iEnabled);
+                Assert.Equal(IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_DATA, iSupported);
+                Assert.Equal(0, iEnabled);
+
+                Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => safety.SetInterfaceSafetyOptions(ref iidDispatch, 2, 2)).ErrorCode);
+                Assert.Equal(unchecked((int)0x80004002), Assert.Throws<COMException>(() => safety.GetInterfaceSafetyOptions(ref iidUnknown, out iSupported, out iEnabled)).ErrorCode);
             }
         }
 
