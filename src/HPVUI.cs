@@ -152,7 +152,7 @@ namespace LorveVel
             this.ResumeLayout(false);
         }
 
-        public static bool paraseAlarmTime(ref string strAlarmTime, string strTime)
+        public static bool parseAlarmTime(ref string strAlarmTime, string strTime)
         {
             string[] strs_time;
             strs_time = strTime.Split(new char[] { '-', '-', ' ', ':', ':' });
@@ -507,7 +507,7 @@ namespace LorveVel
 
             if (HPWInput.iUIType == UI_TYPE.UI_TYPE_VIDEO)
             {
-                paraseAlarmTime(ref HPWInput.szAlarmTime, strAlarmTime);
+                parseAlarmTime(ref HPWInput.szAlarmTime, strAlarmTime);
             }
 
             HPWInput.iLanguage = LANGUAGE_TYPE.LANGUAGE_EN;

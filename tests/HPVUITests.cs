@@ -145,7 +145,7 @@ namespace LorveVel.Tests
         public void AlarmTimeIsPaddedOrRefusedWithAMessage()
         {
             string strAlarmTime = null;
-            Assert.True(HPVUI.paraseAlarmTime(ref strAlarmTime, "2024-1-5 3:4:5"));
+            Assert.True(HPVUI.parseAlarmTime(ref strAlarmTime, "2024-1-5 3:4:5"));
             Assert.Equal("2024-01-05 03:04:05", strAlarmTime);
 
             string strTitle = null;
@@ -163,7 +163,7 @@ namespace LorveVel.Tests
                     }
                 };
                 timer.Start();
-                Assert.False(HPVUI.paraseAlarmTime(ref strAlarmTime, ""));
+                Assert.False(HPVUI.parseAlarmTime(ref strAlarmTime, ""));
             }
             Assert.Equal("2024-01-05 03:04:05", strAlarmTime);
             Assert.Equal("Error", strTitle);
