@@ -212,10 +212,10 @@ namespace LorveVel
                     HPWInput.bAutoTalk = true;
                 }
 
-                int j = strOptions.IndexOf("Camera_ID=");
-                if (j != -1)
+                int index = strOptions.IndexOf("Camera_ID=");
+                if (index != -1)
                 {
-                    string strChannel = strOptions.Substring(j + 10);
+                    string strChannel = strOptions.Substring(index + 10);
                     int z = strChannel.IndexOf("&");
                     if (z != -1)
                     {
@@ -312,10 +312,10 @@ namespace LorveVel
                         }
                     }
 
-                    int index2 = strOptions.IndexOf("Camera_ID2=");
-                    if (index2 != -1)
+                    int cameraIndex2 = strOptions.IndexOf("Camera_ID2=");
+                    if (cameraIndex2 != -1)
                     {
-                        string strChannel = strOptions.Substring(index2 + 11);
+                        string strChannel = strOptions.Substring(cameraIndex2 + 11);
                         int z = strChannel.IndexOf("&");
                         if (z != -1)
                         {
@@ -342,10 +342,10 @@ namespace LorveVel
                         }
                     }
 
-                    int index4 = strOptions.IndexOf("Camera_ID4=");
-                    if (index4 != -1)
+                    int cameraIndex4 = strOptions.IndexOf("Camera_ID4=");
+                    if (cameraIndex4 != -1)
                     {
-                        string strChannel = strOptions.Substring(index4 + 11);
+                        string strChannel = strOptions.Substring(cameraIndex4 + 11);
                         int z = strChannel.IndexOf("&");
                         if (z != -1)
                         {
@@ -357,10 +357,10 @@ namespace LorveVel
                         }
                     }
 
-                    int index5 = strOptions.IndexOf("Camera_ID5=");
-                    if (index5 != -1)
+                    int cameraIndex5 = strOptions.IndexOf("Camera_ID5=");
+                    if (cameraIndex5 != -1)
                     {
-                        string strChannel = strOptions.Substring(index5 + 11);
+                        string strChannel = strOptions.Substring(cameraIndex5 + 11);
                         int z = strChannel.IndexOf("&");
                         if (z != -1)
                         {
@@ -372,10 +372,10 @@ namespace LorveVel
                         }
                     }
 
-                    int index6 = strOptions.IndexOf("Camera_ID6=");
-                    if (index6 != -1)
+                    int cameraIndex6 = strOptions.IndexOf("Camera_ID6=");
+                    if (cameraIndex6 != -1)
                     {
-                        string strChannel = strOptions.Substring(index6 + 11);
+                        string strChannel = strOptions.Substring(cameraIndex6 + 11);
                         int z = strChannel.IndexOf("&");
                         if (z != -1)
                         {
@@ -387,10 +387,10 @@ namespace LorveVel
                         }
                     }
 
-                    int index7 = strOptions.IndexOf("Camera_ID7=");
-                    if (index7 != -1)
+                    int cameraIndex7 = strOptions.IndexOf("Camera_ID7=");
+                    if (cameraIndex7 != -1)
                     {
-                        string strChannel = strOptions.Substring(index7 + 11);
+                        string strChannel = strOptions.Substring(cameraIndex7 + 11);
                         int z = strChannel.IndexOf("&");
                         if (z != -1)
                         {
@@ -402,10 +402,10 @@ namespace LorveVel
                         }
                     }
 
-                    int index8 = strOptions.IndexOf("Camera_ID8=");
-                    if (index8 != -1)
+                    int cameraIndex8 = strOptions.IndexOf("Camera_ID8=");
+                    if (cameraIndex8 != -1)
                     {
-                        string strChannel = strOptions.Substring(index8 + 11);
+                        string strChannel = strOptions.Substring(cameraIndex8 + 11);
                         int z = strChannel.IndexOf("&");
                         if (z != -1)
                         {
@@ -417,10 +417,10 @@ namespace LorveVel
                         }
                     }
 
-                    int index9 = strOptions.IndexOf("Camera_ID9=");
-                    if (index9 != -1)
+                    int cameraIndex9 = strOptions.IndexOf("Camera_ID9=");
+                    if (cameraIndex9 != -1)
                     {
-                        string strChannel = strOptions.Substring(index9 + 11);
+                        string strChannel = strOptions.Substring(cameraIndex9 + 11);
                         int z = strChannel.IndexOf("&");
                         if (z != -1)
                         {
