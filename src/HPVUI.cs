@@ -93,7 +93,7 @@ namespace LorveVel
             public string szAlarmTime;                                    // 报警时间
 
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-            public string szAlarmINFO;                                    // 报警信
+            public string szAlarmINFO;                                    // 报警信息
 
             public bool bAutoPlayback;                                    // 是否自动回放报警前后一分钟视频
             public bool bDisplayChannelPane;                              // 是否显示通道面板
