@@ -191,7 +191,7 @@ namespace LorveVel.Tests
                 Assert.Equal(IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_DATA, iSupported);
                 Assert.Equal(0, iEnabled);
 
-                Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => safety.SetInterfaceSafetyOptions(ref iidDispatch, 2, 2)).ErrorCode);
+                Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => safety.SetInterfaceSafetyOptions(ref iidDispatch, IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_DATA, IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_DATA)).ErrorCode);
                 Assert.Equal(unchecked((int)0x80004002), Assert.Throws<COMException>(() => safety.GetInterfaceSafetyOptions(ref iidUnknown, out iSupported, out iEnabled)).ErrorCode);
             }
         }
